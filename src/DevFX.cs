@@ -30,12 +30,13 @@ namespace Devfx
         {
             // Patches every Harmony-annotated class in this assembly, including the client and
             // server RPC hooks.
-            _harmony = Harmony.CreateAndPatchAll(Assembly.GetExecutingAssembly(), PluginId);
+            _harmony = new Harmony(PluginId);
+            _harmony.PatchAll(Assembly.GetExecutingAssembly());
         }
 
         private void OnDestroy()
         {
-            _harmony.UnpatchSelf();
+            _harmony.UnpatchAll(PluginId);
         }
 
         [HarmonyPatch(typeof(Player), "OnSpawned")]
