@@ -11,6 +11,7 @@ namespace Devfx
         [HarmonyPrefix]
         public static void GameStart_Prefix()
         {
+            DevFX.admin = DevFX.valid_server = false;
             // Only non-server clients register these handlers; the server registers its own under
             // the same admin names.
             if (!ZNet.m_isServer)

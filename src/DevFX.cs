@@ -18,7 +18,7 @@ namespace Devfx
 
 
         /// <summary>
-        /// Set only by the server's admin reply; nothing here ever resets it to false.
+        /// Set by the server's admin reply; cleared when a world starts.
         /// </summary>
         public static bool admin = false;
         public static bool valid_server = false;

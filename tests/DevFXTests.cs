@@ -112,6 +112,9 @@ namespace Devfx
             Assert.False(DevFX.admin);
             server.InvokeRoutedRPC(ClientUid, "EventAdminDevFxSync", new ZPackage());
             Assert.True(DevFX.admin);
+            StartWorld(false, new ZRoutedRpc(ClientUid, ServerUid));
+            Assert.False(DevFX.admin);
+            Assert.False(DevFX.valid_server);
         }
 
         [Theory]
