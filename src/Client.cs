@@ -1,4 +1,3 @@
-using System;
 using HarmonyLib;
 using UnityEngine;
 
@@ -17,10 +16,10 @@ namespace Devfx
             if (!ZNet.m_isServer)
             {
           
-                ZRoutedRpc.instance.Register<ZPackage>("RequestTestDevFxConnection", new Action<long, ZPackage>(RPC_RequestTestConnection));
-                ZRoutedRpc.instance.Register<ZPackage>("EventTestDevFxConnection", new Action<long, ZPackage>(RPC_EventTestConnection));
-                ZRoutedRpc.instance.Register<ZPackage>("RequestAdminDevFxSync", new Action<long, ZPackage>(RPC_RequestAdminDevFxSync));
-                ZRoutedRpc.instance.Register<ZPackage>("EventAdminDevFxSync", new Action<long, ZPackage>(RPC_EventAdminDevFxSync));
+                ZRoutedRpc.instance.Register<ZPackage>("RequestTestDevFxConnection", RPC_RequestTestConnection);
+                ZRoutedRpc.instance.Register<ZPackage>("EventTestDevFxConnection", RPC_EventTestConnection);
+                ZRoutedRpc.instance.Register<ZPackage>("RequestAdminDevFxSync", RPC_RequestAdminDevFxSync);
+                ZRoutedRpc.instance.Register<ZPackage>("EventAdminDevFxSync", RPC_EventAdminDevFxSync);
             }
         }
 

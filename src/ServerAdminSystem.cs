@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using HarmonyLib;
 using UnityEngine;
@@ -17,13 +16,13 @@ namespace Devfx
             // Client.GameStart_Prefix.
             if (ZNet.m_isServer)
             {
-                ZRoutedRpc.instance.Register<ZPackage>("RequestDevFxSync", new Action<long, ZPackage>(RPC_RequestDevFxSync));
-                ZRoutedRpc.instance.Register<ZPackage>("EventDevFxSync", new Action<long, ZPackage>(RPC_EventDevFxSync));
+                ZRoutedRpc.instance.Register<ZPackage>("RequestDevFxSync", RPC_RequestDevFxSync);
+                ZRoutedRpc.instance.Register<ZPackage>("EventDevFxSync", RPC_EventDevFxSync);
 
 
 
-                ZRoutedRpc.instance.Register<ZPackage>("RequestAdminDevFxSync", new Action<long, ZPackage>(RPC_RequestAdminDevFxSync));
-                ZRoutedRpc.instance.Register<ZPackage>("EventAdminDevFxSync", new Action<long, ZPackage>(RPC_EventAdminDevFxSync));
+                ZRoutedRpc.instance.Register<ZPackage>("RequestAdminDevFxSync", RPC_RequestAdminDevFxSync);
+                ZRoutedRpc.instance.Register<ZPackage>("EventAdminDevFxSync", RPC_EventAdminDevFxSync);
 
 
             }
