@@ -72,12 +72,10 @@ namespace Devfx
             if (ZNet.instance.GetPeer(sender) != null)
             {
                 ZPackage envTimeDevPkg = new ZPackage();
-                string tempTime = EnvMan.instance.m_debugTime.ToString();
-                envTimeDevPkg.Write(tempTime);
+                envTimeDevPkg.Write(EnvMan.instance.m_debugTime.ToString());
 
                 ZPackage envDevPkg = new ZPackage();
-                string tempEnvName = EnvMan.instance.m_debugEnv;
-                envDevPkg.Write(tempEnvName);
+                envDevPkg.Write(EnvMan.instance.m_debugEnv);
 
 
                 // The reply carries an empty package; only its arrival matters to the client.
