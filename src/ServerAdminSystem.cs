@@ -33,7 +33,7 @@ namespace Devfx
             // GetPeer returns null when the sender is not a connected peer, for example the host's
             // own player.
             ZNetPeer peer = ZNet.instance.GetPeer(sender);
-            string str;
+            string steamId;
             if (peer == null)
             {
                 ZPackage zpackage = new ZPackage();
@@ -48,10 +48,10 @@ namespace Devfx
             {
                 // The admin list is checked against the decimal Steam ID string, so entries must
                 // use that form.
-                str = ((ZSteamSocket)peer.m_socket).GetPeerID().m_SteamID.ToString();
+                steamId = ((ZSteamSocket)peer.m_socket).GetPeerID().m_SteamID.ToString();
             }
             // Not being an admin gets no reply, so the client simply never sets admin.
-            if (ZNet.instance.m_adminList == null || !ZNet.instance.m_adminList.Contains(str))
+            if (ZNet.instance.m_adminList == null || !ZNet.instance.m_adminList.Contains(steamId))
             {
                  return;
             }
